@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+
+using Microsoft.VisualStudio;
+using Microsoft.VisualStudio.TextManager.Interop;
+using Microsoft.VisualStudio.Shell.Interop;
+using Microsoft.VisualStudio.Shell;
+
+using EnvDTE;
+
+using Coop = com.quavanex.alsavel.codegen.Infra.Interfaces;
+
+namespace com.quavanex.alsavel.codegen.Infra
+{
+    /// <summary>
+    /// Wraps one open editor document. It registers itself as the frame's view helper so that it
+    /// receives the frame's close notification.
+    /// </summary>
+    class VSDDocumentHandler : Coop.VSDIDocumentController, IVsWindowFrameNotify3, IDisposable
+    {
+        // Constructor
+        public VSDDocumentHandler(Document iDocument, IVsTextLines iTextBuffer, IVsWindowFrame iWindowFrame)
+        {
+            _document = iDocument;
+            _textBuffer = new VSDTextBuffer(iTextBuffer);
+            // Text buffer changes are passed on as Modified events with null EventArgs.
+            _textBuffer.TextChanged += new EventHandler(_textBuffer_TextChanged);
+
+            _windowFrame = iWindowFrame;
+            // With this property set, the frame calls OnClose on this object.
+            _windowFrame.SetProperty((int)__VSFPROPID.VSFPROPID_ViewHelper, this);
+        }
+
+        // To notify eventhandler of the text change
+        void _textBuffer_TextChanged(object sender, EventArgs e)
+        {
+            if (null != _modified)
+            {
+                _modified(this, null);
+            }
+        }
+
+        #region IDocumentController Members
+        public string FullName
+        {
+            get { return _document.FullName; }
+        }
+
+        /// <summary>
+        /// Lock-free add and remove: the compare-exchange is retried until no other thread has
+        /// changed the handler list in between.
+        /// </summary>
+        public event EventHandler Closed
+        {
+            add
+            {
+                EventHandler prev_callback;
+                EventHandler current_callback = _closed;
+                do
+                {
+                    prev_callback = current_callback;
+                    EventHandler new_callback = (EventHandler)Delegate.Combine(prev_callback, value);
+                    current_callback = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _closed, new_callback, prev_callback);
+                }
+                while (current_callback != prev_callback); 
+            }
+            remove
+            {
+                EventHandler prev_callback;
+                EventHandler current_callback = _closed;
+                do
+                {
+                    prev_callback = current_callback;
+                    EventHandler new_callback = (EventHandler)Delegate.Remove(prev_callback, value);
+                    current_callback = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _closed, new_callback, prev_callback);
+                }
+                while (current_callback != prev_callback);
+            }
+        }
+
+        public string GetText()
+        {
+            return _textBuffer.GetText();
+        }
+
+        public bool IsSaved()
+        {
+            return _document.Saved;
+        }
+
+        public event EventHandler Modified
+        {
+            add
+            {
+                EventHandler prev_callback;
+                EventHandler current_callback = _modified;
+                do
+                {
+                    prev_callback = current_callback;
+                    EventHandler new_callback = (EventHandler)Delegate.Combine(prev_callback, value);
+                    current_callback = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _modified, new_callback, prev_callback);
+                }
+                while (current_callback != prev_callback); 
+            }
+            remove
+            {
+                EventHandler prev_callback;
+                EventHandler current_callback = _modified;
+                do
+                {
+                    prev_callback = current_callback;
+                    EventHandler new_callback = (EventHandler)Delegate.Remove(prev_callback, value);
+                    current_callback = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _modified, new_callback, prev_callback);
+                }
+                while (current_callback != prev_callback);
+            }
+        }
+
+        public void Save()
+        {
+            _document.Save(null);
+        }
+
+        public void SetText(string iText)
+        {
+            _textBuffer.ReplaceText(iText);
+        }
+
+        /// <summary>
+        /// Always returns S_OK. Any exception from Dispose or from a Closed handler is swallowed,
+        /// so the frame close is never blocked.
+        /// </summary>
+        public int OnClose(ref uint pgrfSaveOptions)
+        {
+            try
+            {
+                Dispose();
+
+                // pgrfSaveOptions is overwritten with a fixed value after Dispose, so the caller's
+                // save choice is never kept.
+                pgrfSaveOptions = 0x10400;
+                // Closed is raised after the text buffer is disposed, so handlers must not read
+                // the text.
+                if (null != _closed)
+                    _closed(this, null);
+            }
+            catch
+            {
+                // NOP
+            }
+
+            return (int)VSConstants.S_OK;
+        }
+
+        public int OnDockableChange(int fDockable, int x, int y, int w, int h)
+        {
+            return (int)VSConstants.S_OK;
+        }
+
+        public int OnMove(int x, int y, int w, int h)
+        {
+            return (int)VSConstants.S_OK;
+        }
+
+        public int OnShow(int fShow)
+        {
+            return (int)VSConstants.S_OK;
+        }
+
+        public int OnSize(int x, int y, int w, int h)
+        {
+            return (int)VSConstants.S_OK;
+        }
+        #endregion
+
+        #region IDispose Members
+        public void Dispose()
+        {
+            _textBuffer.Dispose();
+        }
+        #endregion
+        // Members
+        private Document _document;
+        private VSDTextBuffer _textBuffer;
+        private IVsWindowFrame _windowFrame;
+
+        private EventHandler _closed;
+        private EventHandler _modified;
+    }
+}
