@@ -1,0 +1,9 @@
+namespace com.quavanex.alsavel.codegen.Infra.Interfaces
+{
+  /// <summary>
+  /// An MTL template processor.
+  /// </summary>
+  public interface MTLIProcessor
+  {
+  }
+}
