@@ -23,7 +23,6 @@ using Microsoft.Build.Evaluation;
 using com.quavanex.alsavel.codegen.Infra.Interfaces;
 using com.quavanex.alsavel.codegen.Infra.MTLLanguageService;
 using com.quavanex.alsavel.codegen.Infra.MTLSyntaxHighlighter;
-using com.quavanex.alsavel.codegen.Infra.VSDMTLInterop;
 
 
 #endregion
@@ -40,8 +39,8 @@ namespace com.quavanex.alsavel.codegen.Infra
     [ProvideView(LogicalView.ProjectSpecific, null)]
     [ProvideView(LogicalView.Designer, null)]
     [ProvideView(LogicalView.Primary, null)]
-    [ProvideView(LogicalView.TextView, null)]
-    [ProvideView(LogicalView.UserChooseView, null)]
+    [ProvideView(LogicalView.Text, null)]
+    [ProvideView(LogicalView.UserChoose, null)]
     [ComVisible(false)]
     public class VSDEditorFactory : IVsEditorFactory, IVsRunningDocTableEvents, Microsoft.VisualStudio.OLE.Interop.IServiceProvider, VSDIEngineServiceProvider, VSDIEngineVSEnvironment
     {
@@ -214,8 +213,8 @@ namespace com.quavanex.alsavel.codegen.Infra
 
         public object GetVSService(Type serviceType)
         {
-            // _serviceProvider starts as null and is not assigned in the code shown here, so this
-            // call depends on it having been set before use.
+            // _serviceProvider is set by SetSite, which the shell calls once the factory is
+            // registered.
             return _serviceProvider.GetService(serviceType);
         }
 
@@ -392,6 +391,28 @@ namespace com.quavanex.alsavel.codegen.Infra
                 return VSConstants.S_OK;
             else
                 return VSConstants.E_NOTIMPL;   // you must return E_NOTIMPL for any unrecognized rguidLogicalView values
+        }
+
+        /// <summary>
+        /// Called by the shell once the factory is registered: takes the services the editors use
+        /// and listens to the running documents and to the solution.
+        /// </summary>
+        public int SetSite(Microsoft.VisualStudio.OLE.Interop.IServiceProvider psp)
+        {
+            _serviceProvider = new ServiceProvider(psp);
+            _codeWindowUtils = new VSDCodeWindowUtils(psp);
+            _toolboxController = new VSDToolboxController();
+            _dte = GetVSService(typeof(EnvDTE._DTE)) as EnvDTE.DTE;
+
+            IVsRunningDocumentTable vRdt = (IVsRunningDocumentTable)GetVSService(typeof(SVsRunningDocumentTable));
+            vRdt.AdviseRunningDocTableEvents(this, out _rdtCookie);
+
+            // The events object is kept in a field, otherwise the handlers go with it.
+            _solutionEvents = _dte.Events.SolutionEvents;
+            _solutionEvents.Opened += new _dispSolutionEvents_OpenedEventHandler(SolutionEvents_Opened);
+            _solutionEvents.AfterClosing += new _dispSolutionEvents_AfterClosingEventHandler(SolutionEvents_AfterClosing);
+
+            return VSConstants.S_OK;
         }
 
         #endregion IVsEditorFactory implementation

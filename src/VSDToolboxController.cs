@@ -73,7 +73,7 @@ namespace com.quavanex.alsavel.codegen.Infra
                     itemInfo[0].hBmp = dsToolboxItem.IconPtr;
                     itemInfo[0].clrTransparent = dsToolboxItem.TranparentColor;
                     // Do not add flag for importance for now 
-                    itemInfo[0].dwFlags = (uint)__TBXITEMINFOFLAGS.TBXIF_NOTIMPORTANT;
+                    itemInfo[0].dwFlags = 0;
 
                     // Insert items...
                     toolbox.AddItem(oleDataObj, itemInfo, dsToolboxItem.Category);

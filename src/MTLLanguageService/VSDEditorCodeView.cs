@@ -7,7 +7,6 @@ using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.OLE.Interop;
 using Microsoft.VisualStudio.TextManager.Interop;
 
-using AlsaVelMTLLanguageService;
 
 using TextLineChange = Microsoft.VisualStudio.TextManager.Interop.TextLineChange;
 using com.quavanex.alsavel.codegen.Infra.CodeEditorModel;
