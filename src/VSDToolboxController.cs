@@ -175,6 +175,15 @@ namespace com.quavanex.alsavel.codegen.Infra
     {
         public VSDToolboxDataProvider() { }
 
+        /// <summary>
+        /// The item whose data the controller stored under VSDDataObject, or null.
+        /// </summary>
+        private static VSDToolboxItem GetToolboxItem(OleDataObject iDataObject)
+        {
+            VSDDataObject vData = iDataObject.GetData(typeof(VSDDataObject)) as VSDDataObject;
+            return (vData == null) ? null : vData.Tag as VSDToolboxItem;
+        }
+
         #region IVsToolboxDataProvider Members
 
         public int GetDisplayName(out string pbstrName) { pbstrName = "VSDToolboxDataProvider"; return VSConstants.S_OK; }
@@ -186,7 +195,7 @@ namespace com.quavanex.alsavel.codegen.Infra
             if (oleDO == null)
                 return VSConstants.S_OK; // Do not handle this item.
 
-            var toolboxId = (VSDToolboxItem)oleDO.GetData(typeof(VSDToolboxItem));
+            var toolboxId = GetToolboxItem(oleDO);
             pbstrID = "";
             if (toolboxId != null)
             {
@@ -272,7 +281,7 @@ namespace com.quavanex.alsavel.codegen.Infra
             if (oleDO == null)
                 return VSConstants.S_OK; // Do not handle this item.
 
-            VSDToolboxItem toolboxItem = ((VSDToolboxItem)oleDO.GetData(typeof(VSDToolboxItem)));
+            VSDToolboxItem toolboxItem = GetToolboxItem(oleDO);
 
             if (toolboxItem == null)
                 return VSConstants.E_NOTIMPL;
@@ -297,7 +306,7 @@ namespace com.quavanex.alsavel.codegen.Infra
             if (oleDO == null)
                 return VSConstants.S_FALSE;
 
-            VSDToolboxItem toolboxItem = ((VSDToolboxItem)oleDO.GetData(typeof(VSDToolboxItem)));
+            VSDToolboxItem toolboxItem = GetToolboxItem(oleDO);
 
             if (toolboxItem == null)
             {
