@@ -16,10 +16,13 @@ namespace com.quavanex.alsavel.codegen.Infra
     private Microsoft.VisualStudio.OLE.Interop.IServiceProvider _site;
     private ServiceProvider _serviceProvider;
 
-    internal VSDCodeWindowUtils(Microsoft.VisualStudio.OLE.Interop.IServiceProvider iSite)
+    /// <summary>
+    /// The shell's service provider, and the site it wraps, which the buffers are sited with.
+    /// </summary>
+    internal VSDCodeWindowUtils(ServiceProvider iServiceProvider, Microsoft.VisualStudio.OLE.Interop.IServiceProvider iSite)
     {
+      _serviceProvider = iServiceProvider;
       _site = iSite;
-      _serviceProvider = new ServiceProvider(iSite);
     }
 
     /// <summary>

@@ -400,7 +400,7 @@ namespace com.quavanex.alsavel.codegen.Infra
         public int SetSite(Microsoft.VisualStudio.OLE.Interop.IServiceProvider psp)
         {
             _serviceProvider = new ServiceProvider(psp);
-            _codeWindowUtils = new VSDCodeWindowUtils(psp);
+            _codeWindowUtils = new VSDCodeWindowUtils(_serviceProvider, psp);
             _toolboxController = new VSDToolboxController();
             _dte = GetVSService(typeof(EnvDTE._DTE)) as EnvDTE.DTE;
 
