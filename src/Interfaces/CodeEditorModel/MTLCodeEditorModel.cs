@@ -43,14 +43,12 @@ namespace com.quavanex.alsavel.codegen.Infra.CodeEditorModel
     public List<MTLCodeSegment> GetReadOnlyBlocks()
     {
       string vCode = GetCode();
+      List<int> vOffsets = PartOffsets();
       List<MTLCodeSegment> vBlocks = new List<MTLCodeSegment>();
-      int vStart = 0;
-      foreach (object vPart in _parts)
+      for (int vIndex = 0; vIndex < _parts.Count; vIndex++)
       {
-        int vEnd = vStart + PartText(vPart).Length;
-        if (vPart is string && vEnd > vStart)
-          vBlocks.Add(new MTLCodeSegment(ToPosition(vCode, vStart), ToPosition(vCode, vEnd)));
-        vStart = vEnd;
+        if (_parts[vIndex] is string && vOffsets[vIndex + 1] > vOffsets[vIndex])
+          vBlocks.Add(new MTLCodeSegment(ToPosition(vCode, vOffsets[vIndex]), ToPosition(vCode, vOffsets[vIndex + 1])));
       }
       return vBlocks;
     }
@@ -60,16 +58,12 @@ namespace com.quavanex.alsavel.codegen.Infra.CodeEditorModel
     /// </summary>
     public MTLCodeSegment GetUserCodePosition(VSDUserCode iUserCode)
     {
+      int vIndex = _parts.IndexOf(iUserCode);
+      if (vIndex < 0)
+        return null;
       string vCode = GetCode();
-      int vStart = 0;
-      foreach (object vPart in _parts)
-      {
-        int vEnd = vStart + PartText(vPart).Length;
-        if (vPart == iUserCode)
-          return new MTLCodeSegment(ToPosition(vCode, vStart), ToPosition(vCode, vEnd));
-        vStart = vEnd;
-      }
-      return null;
+      List<int> vOffsets = PartOffsets();
+      return new MTLCodeSegment(ToPosition(vCode, vOffsets[vIndex]), ToPosition(vCode, vOffsets[vIndex + 1]));
     }
 
     /// <summary>
@@ -81,24 +75,39 @@ namespace com.quavanex.alsavel.codegen.Infra.CodeEditorModel
       string vCode = GetCode();
       int vFirst = ToOffset(vCode, iFirstPosition);
       int vSecond = ToOffset(vCode, iSecondPosition);
-      int vStart = 0;
-      foreach (object vPart in _parts)
+      List<int> vOffsets = PartOffsets();
+      for (int vIndex = 0; vIndex < _parts.Count; vIndex++)
       {
-        string vText = PartText(vPart);
-        int vEnd = vStart + vText.Length;
-        VSDUserCode vUserCode = vPart as VSDUserCode;
-        if (vUserCode != null && vStart <= vFirst && vFirst <= vSecond && vSecond <= vEnd)
+        VSDUserCode vUserCode = _parts[vIndex] as VSDUserCode;
+        int vStart = vOffsets[vIndex];
+        if (vUserCode != null && vStart <= vFirst && vFirst <= vSecond && vSecond <= vOffsets[vIndex + 1])
         {
+          string vText = PartText(vUserCode);
           vUserCode.Text = vText.Substring(0, vFirst - vStart) + iText + vText.Substring(vSecond - vStart);
           return;
         }
-        vStart = vEnd;
       }
       throw new ArgumentException("The changed range does not lie in a user code block.");
     }
     #endregion
 
     #region Private
+    /// <summary>
+    /// Where each part starts in GetCode(), followed by the length of the whole code.
+    /// </summary>
+    private List<int> PartOffsets()
+    {
+      List<int> vOffsets = new List<int>();
+      int vOffset = 0;
+      vOffsets.Add(vOffset);
+      foreach (object vPart in _parts)
+      {
+        vOffset += PartText(vPart).Length;
+        vOffsets.Add(vOffset);
+      }
+      return vOffsets;
+    }
+
     private static string PartText(object iPart)
     {
       VSDUserCode vUserCode = iPart as VSDUserCode;
