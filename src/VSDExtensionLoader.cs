@@ -59,8 +59,9 @@ namespace com.quavanex.alsavel.codegen.Infra
 
     #region Private methods
     /// <summary>
-    /// Searches the given folder first, then every PATH entry in order; the first folder where an
-    /// assembly yields a factory wins for that assembly.
+    /// Searches the given folder first, then every absolute PATH entry in order; the first folder
+    /// where an assembly yields a factory wins for that assembly. Empty and relative entries, which
+    /// would be read against the current folder, are skipped.
     /// </summary>
     private void InitExtensions(string iExtensionPath)
     {
@@ -91,6 +92,7 @@ namespace com.quavanex.alsavel.codegen.Infra
             bool dummyBool;
             // Skips an assembly already taken from an earlier folder.
             if (extensionDone.TryGetValue(assemblyName,out dummyBool)) continue;
+            if (!Path.IsPathRooted(subDirectoryName)) continue;
 
             // We use this way of loading because content shouldn't be closed in this way but the one of load
             FileInfo assemblyFileInfo = new FileInfo(subDirectoryName + "\\" + assemblyName);

@@ -48,6 +48,31 @@ namespace com.quavanex.alsavel.codegen.Infra.Tests
     }
 
     [Fact]
+    public void LoaderSearchesAbsolutePathEntriesOnly()
+    {
+      string vFolder = Path.Combine(Path.GetTempPath(), "vsdext" + Guid.NewGuid().ToString("N"));
+      Directory.CreateDirectory(vFolder);
+      string vPath = Environment.GetEnvironmentVariable("PATH");
+      string vCurrent = Environment.CurrentDirectory;
+      try
+      {
+        // The extension stands in the current folder, which only the relative entry names.
+        Environment.CurrentDirectory = _extensionFolder;
+        Environment.SetEnvironmentVariable("PATH", ";.");
+        Assert.Null(new VSDExtensionLoader(vFolder).ExtensionsDefinitions);
+
+        Environment.SetEnvironmentVariable("PATH", _extensionFolder);
+        Assert.Equal(2, new VSDExtensionLoader(vFolder).ExtensionsDefinitions.Length);
+      }
+      finally
+      {
+        Environment.SetEnvironmentVariable("PATH", vPath);
+        Environment.CurrentDirectory = vCurrent;
+        Directory.Delete(vFolder);
+      }
+    }
+
+    [Fact]
     public void SavedDocumentCarriesTheFactoryHeaderAndItsContent()
     {
       VSDIExtensionFactory vFactory = LoadFactories()[0];
