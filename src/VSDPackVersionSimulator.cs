@@ -146,9 +146,14 @@ namespace com.quavanex.alsavel.codegen.Infra
                         Environment.SetEnvironmentVariable("PATH", finalPath);
                     }
                 }
+                // The start info copied the environment when it was first read above, before PATH
+                // was changed.
+                process.StartInfo.EnvironmentVariables["PATH"] = Environment.GetEnvironmentVariable("PATH");
 
                 if (!process.Start())
                     return DSAddinInterop.ExecutionStatus.eExecInConsoleFailure;
+                // The redirected output is drained, so the simulator never blocks on a full pipe.
+                process.BeginOutputReadLine();
 
             }
             catch (Exception)
