@@ -302,9 +302,9 @@ namespace com.quavanex.alsavel.codegen.Infra
                 //If a VSD-side listener exists pass the command to him
                 if (null != this._commandListener)
                 {
-                    // The listener's result is discarded and execution continues below, so Undo
-                    // and Redo run here as well after the listener has handled them.
-                    this._commandListener.Exec(
+                    // An attached listener fully replaces this pane's own handling, as in
+                    // QueryStatus.
+                    return this._commandListener.Exec(
                         ref pguidCmdGroup,
                         nCmdID,
                         nCmdexecopt,
