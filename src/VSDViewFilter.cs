@@ -37,8 +37,8 @@ namespace com.quavanex.alsavel.codegen.Infra
 
         public override bool HandlePreExec(ref Guid guidCmdGroup, uint nCmdId, uint nCmdexecopt, IntPtr pvaIn, IntPtr pvaOut)
         {
-            // Returns true when the base class did not handle the command.
-            if (!base.HandlePreExec(ref guidCmdGroup, nCmdId, nCmdexecopt, pvaIn, pvaOut))
+            // Returns true when the base class handled the command.
+            if (base.HandlePreExec(ref guidCmdGroup, nCmdId, nCmdexecopt, pvaIn, pvaOut))
             {
                 return true;
             }
