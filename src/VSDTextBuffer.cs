@@ -133,9 +133,10 @@ namespace com.quavanex.alsavel.codegen.Infra
     public void ReplaceText(string iText)
     {
       _isEditing = true;
+      IntPtr ptr = IntPtr.Zero;
       try
       {
-        IntPtr ptr = Marshal.StringToCoTaskMemAuto(iText);
+        ptr = Marshal.StringToCoTaskMemAuto(iText);
 
         int lastLine, lastColumn;
 
@@ -150,6 +151,8 @@ namespace com.quavanex.alsavel.codegen.Infra
       finally
       {
         _isEditing = false;
+        // The unmanaged copy is freed even if ReloadLines throws.
+        Marshal.FreeCoTaskMem(ptr);
       }
     }
 
