@@ -136,8 +136,8 @@ namespace com.quavanex.alsavel.codegen.Infra
             {
                 Dispose();
 
-                // pgrfSaveOptions is overwritten with a fixed value after Dispose, so the caller's
-                // save choice is never kept.
+                // pgrfSaveOptions is set to FRAMECLOSE_PromptSave after Dispose, so the user is
+                // asked whatever save choice the caller passed.
                 pgrfSaveOptions = 0x10400;
                 // Closed is raised after the text buffer is disposed, so handlers must not read
                 // the text.
