@@ -196,6 +196,8 @@ namespace com.quavanex.alsavel.codegen.Infra
           _wizardContentPanel.Controls.Clear();
           _extensionWizard = null;
           _wizardContentPanel.Controls.Add(_extensionsList);
+          // Next and Finish follow the list's selection again, no longer the wizard page.
+          extensionsList_SelectedIndexChanged(sender, e);
         }
       }
       catch (Exception ex)

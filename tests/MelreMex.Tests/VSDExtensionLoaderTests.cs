@@ -158,11 +158,15 @@ namespace com.quavanex.alsavel.codegen.Infra.Tests
     {
       Select(_factories.OfType<VSDIExtensionFactory2>().Single());
       Click("_nextBtn");
+      Find<TextBox>("_nameBox").Text = "MyDialog";
 
       Click("_previousBtn");
 
       Assert.True(Find<ListView>("_extensionsList").Visible);
       Assert.Empty(_chooser.Controls.Find("_nameBox", true));
+      // The list's extension has a wizard again: Next, not Finish.
+      Assert.True(Find<Button>("_nextBtn").Enabled);
+      Assert.False(Find<Button>("_finishBtn").Enabled);
     }
 
     [Fact]
