@@ -205,10 +205,10 @@ namespace com.quavanex.alsavel.codegen.Infra
 
                 Microsoft.VisualStudio.Shell.Interop.IVsUIShell uiShell = this.GetService(typeof(Microsoft.VisualStudio.Shell.Interop.IVsUIShell)) as Microsoft.VisualStudio.Shell.Interop.IVsUIShell;
                 Microsoft.VisualStudio.Shell.Interop.IVsWindowFrame frm;
-                // Tool window GUID passed to FindToolWindow; the pane is shown only when the
-                // lookup returns S_OK (0).
+                // Tool window GUID passed to FindToolWindow, which creates the window if needed;
+                // the pane is shown only when the lookup returns S_OK (0).
                 System.Guid guid = new System.Guid("{EEFA5220-E298-11D0-8F78-00A0C9110057}");
-                int result = uiShell.FindToolWindow((uint)Microsoft.VisualStudio.Shell.Interop.__VSFINDTOOLWIN.FTW_fFindFirst, ref guid, out frm);
+                int result = uiShell.FindToolWindow((uint)Microsoft.VisualStudio.Shell.Interop.__VSFINDTOOLWIN.FTW_fForceCreate, ref guid, out frm);
                 if (0 == result)
                 {
                     // A failing Show is turned into an exception and reported through the
@@ -452,11 +452,9 @@ namespace com.quavanex.alsavel.codegen.Infra
                 if (null != this._propertiesUser && null != selContainer.SelectedObjects)
                 {
                     System.Collections.IEnumerator enumerator = selContainer.SelectedObjects.GetEnumerator();
-                    // Only the first selected object is forwarded. For an empty collection
-                    // MoveNext returns false and Current then throws, which the catch reports.
-                    enumerator.MoveNext();
-
-                    this._propertiesUser.SelectionChanged(enumerator.Current);
+                    // Only the first selected object is forwarded; an empty collection is ignored.
+                    if (enumerator.MoveNext())
+                        this._propertiesUser.SelectionChanged(enumerator.Current);
                 }
             }
             catch (System.Exception vsException)
@@ -571,9 +569,8 @@ namespace com.quavanex.alsavel.codegen.Infra
         public int CreatePaneWindow(System.IntPtr hwndParent, int x, int y, int cx, int cy, out System.IntPtr hwnd)
         {
             this._containerPanel.SuspendLayout();
-            // The size is worked out as cx - x by cy - y; for example x 10, cx 800 gives a width
-            // of 790.
-            this._containerPanel.Size = new System.Drawing.Size(cx - x, cy - y);
+            // cx and cy are the pane's width and height; x and y only place it.
+            this._containerPanel.Size = new System.Drawing.Size(cx, cy);
             //Create the container and add it to the parent window
             System.Windows.Forms.Control container = System.Windows.Forms.Control.FromHandle(hwndParent);
             if (null != container) //IDE has handed a winforms Form
