@@ -559,6 +559,7 @@ namespace com.quavanex.alsavel.codegen.Infra
 
                         vpunk = IntPtr.Zero;
                         vRdt.GetDocumentInfo(docCookie, out vFlags, out vReadLocks, out vWriteLocks, out vDocPath, out vHierarchy, out vItemId, out vpunk);
+                        if (IntPtr.Zero != vpunk) Marshal.Release(vpunk);
                         // Keeps the controller's name in line with the renamed file, because
                         // FindDocument and OnAfterSave look documents up by that name.
                         vEditorController.DocumentName = vDocPath;
@@ -668,6 +669,8 @@ namespace com.quavanex.alsavel.codegen.Infra
                 
                 vRdt.GetDocumentInfo(docCookie, out vFlags, out vReadLocksCount, out vEditLocksCount,
                         out vFullName, out vHierarchy, out vItemId, out vDocData);
+                // Only the pointer's value is used below, as a key; the reference is given back.
+                if (IntPtr.Zero != vDocData) Marshal.Release(vDocData);
 
                 
 
@@ -1076,8 +1079,7 @@ namespace com.quavanex.alsavel.codegen.Infra
 
                                 // DependentUpon entries holding only the design file name are
                                 // replaced by its include path, so the .cpp and .h files show
-                                // under the design file node. The changed project is not saved
-                                // here.
+                                // under the design file node; the project is saved below.
                                 if (vDependentUpon.Equals(vDSGenFileName))
                                 {
                                     vMetaData.UnevaluatedValue = vDocumentPath;
@@ -1105,8 +1107,9 @@ namespace com.quavanex.alsavel.codegen.Infra
                     }
                 }
 
-                // The project is unloaded so that loading it again later reads the file from disk
-                // rather than reusing the cached copy.
+                // The changed DependentUpon entries are written before the project is unloaded, so
+                // that loading it again later reads them from disk rather than the cached copy.
+                vProject.Save();
                 ProjectCollection.GlobalProjectCollection.UnloadProject(vProject);
             }
             catch (System.Runtime.InteropServices.COMException)
@@ -1133,7 +1136,7 @@ namespace com.quavanex.alsavel.codegen.Infra
             ppvObject = IntPtr.Zero;
             
             // Only the event binding service is answered, and only from the active design view.
-            // Every other request returns S_OK with a null pointer.
+            // Every other request returns E_NOINTERFACE with a null pointer.
             if (guidService == typeof(IEventBindingService).GUID)
             {
                 if (_activeController != null)
@@ -1145,7 +1148,7 @@ namespace com.quavanex.alsavel.codegen.Infra
                 }
 
             }
-            return VSConstants.S_OK;
+            return (IntPtr.Zero == ppvObject) ? VSConstants.E_NOINTERFACE : VSConstants.S_OK;
         }
         #endregion
 
@@ -1222,8 +1225,9 @@ namespace com.quavanex.alsavel.codegen.Infra
 
                 return;
             }
-            catch
+            catch (System.Exception ex)
             {
+                VSDMessaging.ShowFailureMessage(ex);
             }
         }
 
