@@ -84,7 +84,11 @@ namespace com.quavanex.alsavel.codegen.Infra
       // Get the matching factory
       VSDIExtensionFactory factory = VSDEditorFactory.ExtensionLoader.GetExtensionFromName(extenderTypeStr);
 
-      // The factory is null when no loaded extension matches the file's ExtensionName.
+      // No loaded extension matches the file's ExtensionName.
+      if (null == factory)
+      {
+        throw new VSDErrorException(VSDGlobalResourceHandler.GetMessage("VSDPlatformMsg", "DSGenFileWithoutExtension"));
+      }
       _document = factory.OpenInstance(contentNode, _parentController);
     }
     /// <summary>
