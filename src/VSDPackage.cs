@@ -49,7 +49,7 @@ namespace com.quavanex.alsavel.codegen.Infra
     "dsmtl",
     @"..\..\..\AlsaVelVisualDesigner\CNext.specifics_Windows\resources\DSMTL\Snippets\SnippetsIndex.xml",
     SearchPaths = @"..\..\..\AlsaVelVisualDesigner\CNext.specifics_Windows\resources\DSMTL\Snippets\%LCID%\Language\" + ";" + // User language snippets
-                     @"..\..\..\AlsaVelVisualDesigner\CNext.specifics_Windows\Snippets\resources\DSMTL\%LCID%\Usage\" +";" +  // User usage snippets
+                     @"..\..\..\AlsaVelVisualDesigner\CNext.specifics_Windows\resources\DSMTL\Snippets\%LCID%\Usage\" +";" +  // User usage snippets
                      @"%MyDocs%\Code Snippets\DSMTL\My Code Snippets") // Custom language snippets
     ]
   [ProvideLanguageExtension(typeof(MTLLangServ), ".dsmtl")]
