@@ -282,11 +282,8 @@ namespace com.quavanex.alsavel.codegen.Infra.MTLLanguageService
 
             if (iTextMgr != null)
             {
-               if (subscribe)
-               {
-                  // Raised only on subscribe; the close path does not lower this count.
-                  iTextMgr.AdjustFileChangeIgnoreCount(_textLines, 1);
-               }
+               // Raised on subscribe and lowered again on the close path.
+               iTextMgr.AdjustFileChangeIgnoreCount(_textLines, subscribe ? 1 : -1);
             }
          }
          catch (System.Exception excep)
