@@ -72,6 +72,8 @@ namespace com.quavanex.alsavel.codegen.Infra
             // Only a null OS extension combined with a present registry key, while the status is
             // Branch, raises the workspace error.
             bool bEnvToProcess = (_osExtension == null && myRegKey != null) ? true : false;
+            if (myRegKey != null)
+                myRegKey.Close();
 
             // If the registry key is missing we are in current version
             if (myRegKey == null)
