@@ -135,7 +135,7 @@ namespace com.quavanex.alsavel.codegen.Infra
     }
 
     // Resolution order: first the bin folder beside a packaged clr install, then the clr folder
-    // itself, then every entry on PATH in order. The first file found wins. Returning null lets
+    // itself, then every absolute entry on PATH in order. The first file found wins. Returning null lets
     // the runtime report the load failure. The assembly name is cut at the first comma, so "Foo,
     // Version=..." is looked up as Foo.dll.
     private static Assembly ResolveEditorAssembly(object sender, ResolveEventArgs args)
@@ -187,7 +187,8 @@ namespace com.quavanex.alsavel.codegen.Infra
         {
           libPath += ".dll";
         }
-        if (File.Exists(libPath))
+        // A relative folder would be read against the current folder, so it is skipped.
+        if (File.Exists(libPath) && Path.IsPathRooted(path))
         {
           try
           {
