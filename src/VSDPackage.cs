@@ -135,9 +135,9 @@ namespace com.quavanex.alsavel.codegen.Infra
     }
 
     // Resolution order: first the bin folder beside a packaged clr install, then the clr folder
-    // itself, then every absolute entry on PATH in order. The first file found wins. Returning null lets
-    // the runtime report the load failure. The assembly name is cut at the first comma, so "Foo,
-    // Version=..." is looked up as Foo.dll.
+    // itself, then every absolute entry on PATH in order. The first file found wins. Returning null
+    // lets the runtime report the load failure. The assembly name is cut at the first comma, so
+    // "Foo, Version=..." is looked up as Foo.dll.
     private static Assembly ResolveEditorAssembly(object sender, ResolveEventArgs args)
     {
       // Load DLL editor in resource directory
