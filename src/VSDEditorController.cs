@@ -572,7 +572,7 @@ namespace com.quavanex.alsavel.codegen.Infra
 			}
 
 			//la vue du document designer
-			if (iServiceType == typeof(VSDIOleCommandTargerUser))
+			if (iServiceType == typeof(VSDIOleCommandTargetUser))
 			{
 				return _designEditor;
 			}

@@ -9,7 +9,7 @@ namespace com.quavanex.alsavel.codegen.Infra
     /// also run before RefreshView, LostFocus or Exec, which use the design view without a null
     /// check.
     /// </summary>
-    internal sealed class VSDEditorDesignView : Microsoft.VisualStudio.Shell.Interop.IVsWindowPane, Microsoft.VisualStudio.OLE.Interop.IOleCommandTarget, Microsoft.VisualStudio.Shell.Interop.IVsToolboxUser, Microsoft.VisualStudio.Shell.Interop.IVsToolboxActiveUserHook, Interfaces.VSDIEnginePropertiesController, Interfaces.VSDIEngineToolboxChange, VSDIOleCommandTargerUser, System.IServiceProvider
+    internal sealed class VSDEditorDesignView : Microsoft.VisualStudio.Shell.Interop.IVsWindowPane, Microsoft.VisualStudio.OLE.Interop.IOleCommandTarget, Microsoft.VisualStudio.Shell.Interop.IVsToolboxUser, Microsoft.VisualStudio.Shell.Interop.IVsToolboxActiveUserHook, Interfaces.VSDIEnginePropertiesController, Interfaces.VSDIEngineToolboxChange, VSDIOleCommandTargetUser, System.IServiceProvider
     {
         public event EventHandler Closed
         {
@@ -527,14 +527,14 @@ namespace com.quavanex.alsavel.codegen.Infra
         }
         #endregion VSDIEnginePropertiesController implementation
 
-        #region VSDIOleCommandTargerUser implementation
+        #region VSDIOleCommandTargetUser implementation
         public void AddPropertiesContextMenu(System.Windows.Forms.ContextMenuStrip iContextMenu)
         {
             // The separator keeps the Properties entry apart from the extension's own menu items.
             iContextMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
             iContextMenu.Items.Add(this._propertiesMenuItem);
         }
-        #endregion VSDIOleCommandTargerUser implementation
+        #endregion VSDIOleCommandTargetUser implementation
 
         #region VSDIEngineToolboxChange implementation
         public void ClearToolboxSelection()
