@@ -34,9 +34,9 @@ namespace com.quavanex.alsavel.codegen.Infra
         // To notify eventhandler of the text change
         void _textBuffer_TextChanged(object sender, EventArgs e)
         {
-            if (null != _modified)
+            if (null != Modified)
             {
-                _modified(this, null);
+                Modified(this, null);
             }
         }
 
@@ -46,37 +46,7 @@ namespace com.quavanex.alsavel.codegen.Infra
             get { return _document.FullName; }
         }
 
-        /// <summary>
-        /// Lock-free add and remove: the compare-exchange is retried until no other thread has
-        /// changed the handler list in between.
-        /// </summary>
-        public event EventHandler Closed
-        {
-            add
-            {
-                EventHandler prev_callback;
-                EventHandler current_callback = _closed;
-                do
-                {
-                    prev_callback = current_callback;
-                    EventHandler new_callback = (EventHandler)Delegate.Combine(prev_callback, value);
-                    current_callback = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _closed, new_callback, prev_callback);
-                }
-                while (current_callback != prev_callback); 
-            }
-            remove
-            {
-                EventHandler prev_callback;
-                EventHandler current_callback = _closed;
-                do
-                {
-                    prev_callback = current_callback;
-                    EventHandler new_callback = (EventHandler)Delegate.Remove(prev_callback, value);
-                    current_callback = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _closed, new_callback, prev_callback);
-                }
-                while (current_callback != prev_callback);
-            }
-        }
+        public event EventHandler Closed;
 
         public string GetText()
         {
@@ -88,33 +58,7 @@ namespace com.quavanex.alsavel.codegen.Infra
             return _document.Saved;
         }
 
-        public event EventHandler Modified
-        {
-            add
-            {
-                EventHandler prev_callback;
-                EventHandler current_callback = _modified;
-                do
-                {
-                    prev_callback = current_callback;
-                    EventHandler new_callback = (EventHandler)Delegate.Combine(prev_callback, value);
-                    current_callback = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _modified, new_callback, prev_callback);
-                }
-                while (current_callback != prev_callback); 
-            }
-            remove
-            {
-                EventHandler prev_callback;
-                EventHandler current_callback = _modified;
-                do
-                {
-                    prev_callback = current_callback;
-                    EventHandler new_callback = (EventHandler)Delegate.Remove(prev_callback, value);
-                    current_callback = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _modified, new_callback, prev_callback);
-                }
-                while (current_callback != prev_callback);
-            }
-        }
+        public event EventHandler Modified;
 
         public void Save()
         {
@@ -141,8 +85,8 @@ namespace com.quavanex.alsavel.codegen.Infra
                 pgrfSaveOptions = 0x10400;
                 // Closed is raised after the text buffer is disposed, so handlers must not read
                 // the text.
-                if (null != _closed)
-                    _closed(this, null);
+                if (null != Closed)
+                    Closed(this, null);
             }
             catch
             {
@@ -183,8 +127,5 @@ namespace com.quavanex.alsavel.codegen.Infra
         private Document _document;
         private VSDTextBuffer _textBuffer;
         private IVsWindowFrame _windowFrame;
-
-        private EventHandler _closed;
-        private EventHandler _modified;
     }
 }

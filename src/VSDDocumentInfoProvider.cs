@@ -17,33 +17,7 @@ namespace com.quavanex.alsavel.codegen.Infra
     class VSDDocumentInfoProvider : Coop.VSDIEngineDocumentInfo, Coop.VSDIEngineV5WorkspaceInfo
     {
         #region IDocumentInfo implementation
-        public event EventHandler FileNameChanged
-        {
-            add
-            {
-                EventHandler prev_callback;
-                EventHandler current_callback = _fileNameChanged;
-                do
-                {
-                    prev_callback = current_callback;
-                    EventHandler new_callback = (EventHandler)Delegate.Combine(prev_callback, value);
-                    current_callback = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _fileNameChanged, new_callback, prev_callback);
-                }
-                while (current_callback != prev_callback); 
-            }
-            remove
-            {
-                EventHandler prev_callback;
-                EventHandler current_callback = _fileNameChanged;
-                do
-                {
-                    prev_callback = current_callback;
-                    EventHandler new_callback = (EventHandler)Delegate.Remove(prev_callback, value);
-                    current_callback = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _fileNameChanged, new_callback, prev_callback);
-                }
-                while (current_callback != prev_callback);
-            }
-        }
+        public event EventHandler FileNameChanged;
         #endregion
 
         #region Constructor
@@ -138,8 +112,8 @@ namespace com.quavanex.alsavel.codegen.Infra
         {
             _fileName = _documentController.DocumentName;
             UpdateDocumentInfo();
-            if (null != _fileNameChanged)
-                _fileNameChanged(this, null);
+            if (null != FileNameChanged)
+                FileNameChanged(this, null);
         }
 
         /// <summary>
@@ -239,7 +213,6 @@ namespace com.quavanex.alsavel.codegen.Infra
         #endregion
 
         // Members
-        private EventHandler _fileNameChanged;
         private VSDEditorController _documentController;
         private string _fileName;
         private string _fileTitle;

@@ -11,38 +11,7 @@ namespace com.quavanex.alsavel.codegen.Infra
     /// </summary>
     internal sealed class VSDEditorDesignView : Microsoft.VisualStudio.Shell.Interop.IVsWindowPane, Microsoft.VisualStudio.OLE.Interop.IOleCommandTarget, Microsoft.VisualStudio.Shell.Interop.IVsToolboxUser, Microsoft.VisualStudio.Shell.Interop.IVsToolboxActiveUserHook, Interfaces.VSDIEnginePropertiesController, Interfaces.VSDIEngineToolboxChange, VSDIOleCommandTargetUser, System.IServiceProvider
     {
-        public event EventHandler Closed
-        {
-            add
-            {
-                // Lock-free add: combine with the snapshot and publish only if no other thread
-                // replaced the delegate meanwhile, otherwise retry with the newer value.
-                EventHandler oldHandler;
-                EventHandler currentHandler = this.CloseEvent;
-                do
-                {
-                    oldHandler = currentHandler;
-                    EventHandler newHandler = ((EventHandler)(System.Delegate.Combine(oldHandler, value)));
-                    currentHandler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.CloseEvent, newHandler, oldHandler);
-                }
-                while ((object)currentHandler != (object)oldHandler);
-            }
-            remove
-            {
-                // Same compare-and-swap loop as add, so a concurrent add or remove is never lost.
-                EventHandler oldHandler;
-                EventHandler currentHandler = this.CloseEvent;
-                do
-                {
-                    oldHandler = currentHandler;
-                    EventHandler newHandler = ((EventHandler)(System.Delegate.Remove(oldHandler, value)));
-                    currentHandler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.CloseEvent, newHandler, oldHandler);
-                }
-                while ((object)currentHandler != (object)oldHandler);
-            }
-        }
-
-        private EventHandler CloseEvent;
+        public event EventHandler Closed;
         private VSDEditorController _mainController;
         #region VSTools Services
 
@@ -560,8 +529,8 @@ namespace com.quavanex.alsavel.codegen.Infra
             }
 
             //Notify the parent that the view was closed
-            if (null != this.CloseEvent)
-                this.CloseEvent(this, null);
+            if (null != this.Closed)
+                this.Closed(this, null);
             return VSConstants.S_OK;
          }
 

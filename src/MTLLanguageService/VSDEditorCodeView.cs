@@ -24,68 +24,9 @@ namespace com.quavanex.alsavel.codegen.Infra.MTLLanguageService
        : IVsTextLinesEvents,
          IVsWindowFrameNotify3
    {
-      private EventHandler _closed;
-      public event EventHandler Closed
-      {
-         add
-         {
-            EventHandler handler = _closed;
-            EventHandler currentHandler;
+      public event EventHandler Closed;
 
-            // Lock-free add: retry until no other thread has swapped _closed between the read and
-            // the CompareExchange, so a concurrent add or remove is never lost.
-            do
-            {
-               currentHandler = handler;
-               EventHandler newHandler = (EventHandler)Delegate.Combine(currentHandler, value);
-               handler = System.Threading.Interlocked.CompareExchange(ref _closed, newHandler, currentHandler);
-            } while (handler != currentHandler);
-         }
-         remove
-         {
-            EventHandler handler = _closed;
-            EventHandler currentHandler;
-
-            // Same retry loop as add; removing a handler that is not in the list leaves the
-            // delegate unchanged and the loop ends on the first pass.
-            do
-            {
-               currentHandler = handler;
-               EventHandler newHandler = (EventHandler)Delegate.Remove(currentHandler, value);
-               handler = System.Threading.Interlocked.CompareExchange(ref _closed, newHandler, currentHandler);
-            } while (handler != currentHandler);
-         }
-      }
-
-      private EventHandler _visibilityChanged;
-      public event EventHandler VisibilityChanged
-      {
-         add
-         {
-            EventHandler handler = _visibilityChanged;
-            EventHandler currentHandler;
-
-            // Same compare-and-swap pattern as Closed, applied to _visibilityChanged.
-            do
-            {
-               currentHandler = handler;
-               EventHandler newHandler = (EventHandler)Delegate.Combine(currentHandler, value);
-               handler = System.Threading.Interlocked.CompareExchange(ref _visibilityChanged, newHandler, currentHandler);
-            } while (handler != currentHandler);
-         }
-         remove
-         {
-            EventHandler handler = _visibilityChanged;
-            EventHandler currentHandler;
-
-            do
-            {
-               currentHandler = handler;
-               EventHandler newHandler = (EventHandler)Delegate.Remove(currentHandler, value);
-               handler = System.Threading.Interlocked.CompareExchange(ref _visibilityChanged, newHandler, currentHandler);
-            } while (handler != currentHandler);
-         }
-      }
+      public event EventHandler VisibilityChanged;
 
       internal uint DocCookie
       {
@@ -142,9 +83,9 @@ namespace com.quavanex.alsavel.codegen.Infra.MTLLanguageService
       private void _extensionCodeController_VisibilityChanged(object sender, EventArgs e)
       {
          // Raised with null event args; subscribers must not rely on e.
-         if (_visibilityChanged != null)
+         if (VisibilityChanged != null)
          {
-            _visibilityChanged(this, null);
+            VisibilityChanged(this, null);
          }
       }
 
@@ -421,8 +362,8 @@ namespace com.quavanex.alsavel.codegen.Infra.MTLLanguageService
           pgrfSaveOptions = 0x10100;
           
           // Closed is raised with null event args, after event subscriptions have been released.
-          if (_closed != null)
-            _closed(this, null);
+          if (Closed != null)
+            Closed(this, null);
         }
         catch (System.Exception excep)
         {
