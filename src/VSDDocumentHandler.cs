@@ -82,7 +82,7 @@ namespace com.quavanex.alsavel.codegen.Infra
 
                 // pgrfSaveOptions is set to FRAMECLOSE_PromptSave after Dispose, so the user is
                 // asked whatever save choice the caller passed.
-                pgrfSaveOptions = 0x10400;
+                pgrfSaveOptions = (uint)__FRAMECLOSE.FRAMECLOSE_PromptSave;
                 // Closed is raised after the text buffer is disposed, so handlers must not read
                 // the text.
                 if (null != Closed)

@@ -345,9 +345,7 @@ namespace com.quavanex.alsavel.codegen.Infra
 		/// </summary>
 		public void ShowDesignView()
 		{
-			// The GUID is passed to ItemOperations.OpenFile as the view kind for the window to
-			// open.
-			_dte.ItemOperations.OpenFile(DocumentName, "{7651A702-06E5-11D1-8EBD-00A0C90F26EA}");
+			_dte.ItemOperations.OpenFile(DocumentName, EnvDTE.Constants.vsViewKindDesigner);
 		}
 
 		/// <summary>

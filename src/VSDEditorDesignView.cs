@@ -174,11 +174,11 @@ namespace com.quavanex.alsavel.codegen.Infra
 
                 Microsoft.VisualStudio.Shell.Interop.IVsUIShell uiShell = this.GetService(typeof(Microsoft.VisualStudio.Shell.Interop.IVsUIShell)) as Microsoft.VisualStudio.Shell.Interop.IVsUIShell;
                 Microsoft.VisualStudio.Shell.Interop.IVsWindowFrame frm;
-                // Tool window GUID passed to FindToolWindow, which creates the window if needed;
-                // the pane is shown only when the lookup returns S_OK (0).
-                System.Guid guid = new System.Guid("{EEFA5220-E298-11D0-8F78-00A0C9110057}");
+                // FindToolWindow creates the properties window if needed; the pane is shown only
+                // when the lookup returns S_OK.
+                System.Guid guid = Microsoft.VisualStudio.VSConstants.StandardToolWindows.Properties;
                 int result = uiShell.FindToolWindow((uint)Microsoft.VisualStudio.Shell.Interop.__VSFINDTOOLWIN.FTW_fForceCreate, ref guid, out frm);
-                if (0 == result)
+                if (VSConstants.S_OK == result)
                 {
                     // A failing Show is turned into an exception and reported through the
                     // messaging handler like other failures.

@@ -34,7 +34,7 @@ namespace com.quavanex.alsavel.codegen.Infra
     /// capable of editing languages that are not known to VS.
     /// </summary>
     /// 
-    [Guid("bfa5b2a8-5a1d-4b9f-af47-d6d01fcd4b48")]
+    [Guid(GuidList.guidCodeGenPlatformEditorFactoryString)]
     [ProvideView(LogicalView.Code, null)]
     [ProvideView(LogicalView.ProjectSpecific, null)]
     [ProvideView(LogicalView.Designer, null)]

@@ -60,7 +60,7 @@ namespace com.quavanex.alsavel.codegen.Infra
                           TemplateDir = @"..\..\..\AlsaVelVisualDesigner\CNext.specifics_Windows\resources\VisualStudio\Templates\FENDELORTemplates\IDDTemplates",
                           NameResourceID = 105, DefaultName = "CodeGenPlatform")]
 
-  [ProvideKeyBindingTable("bfa5b2a8-5a1d-4b9f-af47-d6d01fcd4b48", 102)]
+  [ProvideKeyBindingTable(GuidList.guidCodeGenPlatformEditorFactoryString, 102)]
   [ProvideMenuResource("Menus.ctmenu", 1)]
   [ProvideAutoLoad("{8bc9ceb8-8b4a-11d0-8d11-00a0c91bc942}")] // see http://msdn.microsoft.com/en-us/library/bb165133.aspx
   // Register License Key
@@ -69,7 +69,7 @@ namespace com.quavanex.alsavel.codegen.Infra
   [PackageRegistration(UseManagedResourcesOnly = true)]
 
   [ProvideService(typeof (MTLLangServ), ServiceName = "DS MTL Language Service")]
-  [System.Runtime.InteropServices.Guid("423ADDF9-EB99-46EC-A28D-30BF0E607B61")]
+  [Guid(GuidList.guidCodeGenPlatformPkgString)]
   [ComVisible(false)] 
   public sealed class VSDPackage : Microsoft.VisualStudio.Shell.Package, IOleComponent
   {
@@ -365,9 +365,9 @@ namespace com.quavanex.alsavel.codegen.Infra
         IMenuCommandService mom = GetService(typeof(IMenuCommandService)) as IMenuCommandService;
         if (null != mom)
         {
-          // Command id 771 must match the entry in the Menus.ctmenu resource under the same
+          // The command id must match the entry in the Menus.ctmenu resource under the same
           // command set.
-          CommandID refreshCmdID = new CommandID(GuidList.guidCodeGenPlatformCmdSet, 771);
+          CommandID refreshCmdID = new CommandID(GuidList.guidCodeGenPlatformCmdSet, PkgCmdIDList.VSDRefresh);
           _refreshCmd = new OleMenuCommand(new EventHandler(OnRefresh), refreshCmdID);
           _refreshCmd.BeforeQueryStatus += new EventHandler(_refreshCmd_BeforeQueryStatus);
           mom.AddCommand(_refreshCmd);

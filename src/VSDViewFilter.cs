@@ -25,8 +25,8 @@ namespace com.quavanex.alsavel.codegen.Infra
             {
                 // These two commands are reported as supported and enabled, so they reach
                 // HandlePreExec.
-                if (nCmdId == 323u
-                    || nCmdId == 1561u)
+                if (nCmdId == (uint)VSConstants.VSStd2KCmdID.INSERTSNIPPET
+                    || nCmdId == (uint)VSConstants.VSStd2KCmdID.SURROUNDWITH)
                 {
                     return (int)(OLECMDF.OLECMDF_SUPPORTED | OLECMDF.OLECMDF_ENABLED);
                 }
@@ -46,8 +46,8 @@ namespace com.quavanex.alsavel.codegen.Infra
             // No need to specifiy MenuId...
             if (guidCmdGroup == VSConstants.VSStd2K)
             {
-                if (nCmdId == 323u
-                    || nCmdId == 1561u)
+                if (nCmdId == (uint)VSConstants.VSStd2KCmdID.INSERTSNIPPET
+                    || nCmdId == (uint)VSConstants.VSStd2KCmdID.SURROUNDWITH)
                 {
                     ExpansionProvider provider = GetExpansionProvider();
 

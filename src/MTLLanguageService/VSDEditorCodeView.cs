@@ -359,7 +359,7 @@ namespace com.quavanex.alsavel.codegen.Infra.MTLLanguageService
           AdviseTextLinesEvents(false);
 
           // The save options value is fixed and does not depend on any state of this view.
-          pgrfSaveOptions = 0x10100;
+          pgrfSaveOptions = (uint)__FRAMECLOSE.FRAMECLOSE_NoSave;
           
           // Closed is raised with null event args, after event subscriptions have been released.
           if (Closed != null)
