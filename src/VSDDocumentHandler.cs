@@ -93,27 +93,27 @@ namespace com.quavanex.alsavel.codegen.Infra
                 // NOP
             }
 
-            return (int)VSConstants.S_OK;
+            return VSConstants.S_OK;
         }
 
         public int OnDockableChange(int fDockable, int x, int y, int w, int h)
         {
-            return (int)VSConstants.S_OK;
+            return VSConstants.S_OK;
         }
 
         public int OnMove(int x, int y, int w, int h)
         {
-            return (int)VSConstants.S_OK;
+            return VSConstants.S_OK;
         }
 
         public int OnShow(int fShow)
         {
-            return (int)VSConstants.S_OK;
+            return VSConstants.S_OK;
         }
 
         public int OnSize(int x, int y, int w, int h)
         {
-            return (int)VSConstants.S_OK;
+            return VSConstants.S_OK;
         }
         #endregion
 

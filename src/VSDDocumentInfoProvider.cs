@@ -73,7 +73,7 @@ namespace com.quavanex.alsavel.codegen.Infra
 
             string[] splitedWorkspacePath = iWorkspacePath.Split('\\');
             if ((null == splitedWorkspacePath) || (splitedWorkspacePath.Length < 1))
-                throw new Coop.VSDErrorException(Coop.VSDGlobalResourceHandler.GetMessage("VSDPlatformMsg", "InvalidWsPath")); ;
+                throw new Coop.VSDErrorException(Coop.VSDGlobalResourceHandler.GetMessage("VSDPlatformMsg", "InvalidWsPath"));
             // For example "C:\ws\MyWs" gives the name "MyWs"; a trailing backslash gives an empty
             // name.
             _workspaceName = splitedWorkspacePath[splitedWorkspacePath.Length - 1];
@@ -93,7 +93,7 @@ namespace com.quavanex.alsavel.codegen.Infra
 
             string[] splitedWorkspacePath = iWorkspacePath.Split('\\');
             if ((null == splitedWorkspacePath) || (splitedWorkspacePath.Length < 1))
-                throw new Coop.VSDErrorException(Coop.VSDGlobalResourceHandler.GetMessage("VSDPlatformMsg", "InvalidWsPath")); ;
+                throw new Coop.VSDErrorException(Coop.VSDGlobalResourceHandler.GetMessage("VSDPlatformMsg", "InvalidWsPath"));
             _workspaceName = splitedWorkspacePath[splitedWorkspacePath.Length - 1];
 
             _concatenation = new string[1];

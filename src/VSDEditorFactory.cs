@@ -1285,7 +1285,7 @@ namespace com.quavanex.alsavel.codegen.Infra
 
             // Frames are fetched one at a time until the enumerator stops returning exactly one.
             // The first frame whose path matches, ignoring case, is used.
-            for (vRes = vEnumFrame.Next(1, vFrames, out vFetched); vRes == (int)VSConstants.S_OK &&
+            for (vRes = vEnumFrame.Next(1, vFrames, out vFetched); vRes == VSConstants.S_OK &&
                          vFetched == 1; vRes = vEnumFrame.Next(1, vFrames, out vFetched))
             {
                 object vFullPath;

@@ -89,9 +89,8 @@ namespace com.quavanex.alsavel.codegen.Infra
         {
           try
           {
-            bool dummyBool;
             // Skips an assembly already taken from an earlier folder.
-            if (extensionDone.TryGetValue(assemblyName,out dummyBool)) continue;
+            if (extensionDone.ContainsKey(assemblyName)) continue;
             if (!Path.IsPathRooted(subDirectoryName)) continue;
 
             // We use this way of loading because content shouldn't be closed in this way but the one of load

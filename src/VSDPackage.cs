@@ -229,7 +229,6 @@ namespace com.quavanex.alsavel.codegen.Infra
           = this.GetService(typeof(IProfferService)) as IProfferService;
       if (null != serviceProfferer)
       {
-        Guid guid = typeof(IEventBindingService).GUID;
         serviceProfferer.RevokeService(servicesCookie);
         servicesCookie = 0;
       }
@@ -262,7 +261,7 @@ namespace com.quavanex.alsavel.codegen.Infra
           // Periodic idle callbacks are requested every 1000 ms, and FDoIdle forwards them to the
           // language service.
           crinfo[0].uIdleTimeInterval = 1000; 
-          int hr = manager.FRegisterComponent(this, crinfo, out m_componentID);
+          manager.FRegisterComponent(this, crinfo, out m_componentID);
       }
     }
 
@@ -341,7 +340,7 @@ namespace com.quavanex.alsavel.codegen.Infra
         IOleComponentManager mgr = GetService(typeof(SOleComponentManager)) as IOleComponentManager;
         if( mgr != null )
         {
-          int hr = mgr.FRevokeComponent(m_componentID);
+          mgr.FRevokeComponent(m_componentID);
         }
         m_componentID = 0;
       }

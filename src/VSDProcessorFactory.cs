@@ -13,9 +13,7 @@ namespace com.quavanex.alsavel.codegen.Infra
 
     public MTLIProcessor CreateProcessor()
     {
-      MTTEvaluatorWrapper p;
-      p = new MTTEvaluatorWrapper();
-      return p;
+      return new MTTEvaluatorWrapper();
     }
 
   }

@@ -50,7 +50,7 @@ namespace com.quavanex.alsavel.codegen.Infra
             var vbDataProvider = new VSDToolboxDataProvider();
 
             // The cookie is kept so that release can unregister this same provider later.
-            int knowTGak = toolbox.RegisterDataProvider(vbDataProvider, out tbRegisterCookie);
+            toolbox.RegisterDataProvider(vbDataProvider, out tbRegisterCookie);
 
             // Insert toolbox elements
             _curToolboxItems = new List<IDataObject>();
@@ -112,8 +112,6 @@ namespace com.quavanex.alsavel.codegen.Infra
             toolbox.UnregisterDataProvider(tbRegisterCookie);
 
             // Get rid of the toolbox elements we won't need now...
-            var lastTab = new List<string>();
-
             foreach (var o in _curToolboxItems)
             {
                 toolbox.RemoveItem(o);
@@ -195,11 +193,10 @@ namespace com.quavanex.alsavel.codegen.Infra
             if (oleDO == null)
                 return VSConstants.S_OK; // Do not handle this item.
 
-            var toolboxId = GetToolboxItem(oleDO);
-            pbstrID = "";
-            if (toolboxId != null)
+            var toolboxItem = GetToolboxItem(oleDO);
+            if (toolboxItem != null)
             {
-                pbstrID = toolboxId.Name;
+                pbstrID = toolboxItem.Name;
             }
 
             return VSConstants.S_OK;
@@ -220,14 +217,14 @@ namespace com.quavanex.alsavel.codegen.Infra
                 return VSConstants.E_NOTIMPL;
             }
 
-            VSDToolboxItem toolboxId = toolboxElementData.Tag as VSDToolboxItem;
-            if (toolboxId == null)
+            VSDToolboxItem toolboxItem = toolboxElementData.Tag as VSDToolboxItem;
+            if (toolboxItem == null)
             {
                 return VSConstants.E_NOTIMPL;
             }
 
-            object name = toolboxId.Name;
-            object description = toolboxId.Description;
+            object name = toolboxItem.Name;
+            object description = toolboxItem.Description;
             // The toolbox reads the tooltip from these two property names.
             pStrings.Write("Name", ref name);
             pStrings.Write("Description", ref description);
