@@ -263,29 +263,29 @@ namespace com.quavanex.alsavel.codegen.Infra
 			// Header
 			VSDFileVisibility visibility = CodeHeaderEditor.Visibility;
 			string MECAFolder = di.Parent.FullName;
-			string directrory = "";
+			string directory = "";
 			// The header folder moves one level wider than the visibility names: Private stays in
 			// the document's LocalGenerated, Protected goes to the parent's PrivateGenerated,
 			// Public to ProtectedGenerated and Client to PublicGenerated. Any other value leaves
-			// directrory empty, giving a path relative to the current directory.
+			// directory empty, giving a path relative to the current directory.
 			switch (visibility)
 			{
 				case VSDFileVisibility.Private:
-					directrory = MECAPath + "\\LocalGenerated\\";
+					directory = MECAPath + "\\LocalGenerated\\";
 					break;
 				case VSDFileVisibility.Protected:
-					directrory = MECAFolder + "\\PrivateGenerated\\";
+					directory = MECAFolder + "\\PrivateGenerated\\";
 					break;
 				case VSDFileVisibility.Public:
-					directrory = MECAFolder + "\\ProtectedGenerated\\";
+					directory = MECAFolder + "\\ProtectedGenerated\\";
 					break;
 				case VSDFileVisibility.Client:
-					directrory = MECAFolder + "\\PublicGenerated\\";
+					directory = MECAFolder + "\\PublicGenerated\\";
 					break;
 			}
 
 			string prevFileNameHeader = CodeHeaderEditor.Filename;
-			string fileNameHeader = directrory + osExtension + "\\" + _documentInfoProvider.FileTitle + ".h";
+			string fileNameHeader = directory + osExtension + "\\" + _documentInfoProvider.FileTitle + ".h";
 			if (fileNameHeader != prevFileNameHeader)
 			{
 				bool opened = CodeHeaderEditor.Opened;

@@ -23,7 +23,7 @@ namespace com.quavanex.alsavel.codegen.Infra
         /// <summary>
         /// Selection container currently pushed to the properties window
         /// </summary>
-        private Microsoft.VisualStudio.Shell.SelectionContainer _currectSelectionContainer;
+        private Microsoft.VisualStudio.Shell.SelectionContainer _currentSelectionContainer;
 
         #endregion VSTools Services
 
@@ -75,7 +75,7 @@ namespace com.quavanex.alsavel.codegen.Infra
             this._messagingHandler = this._mainController.GetVSDService(typeof(Interfaces.VSDIMessaging)) as Interfaces.VSDIMessaging;
             this._toolboxController = iEditorFactory.ToolboxController;
             this._undoManager = iUndoManager;
-            this._currectSelectionContainer = null;
+            this._currentSelectionContainer = null;
             this._selectionEventHandler = new System.EventHandler(this.selContainer_SelectedObjectsChanged);
 
             this._propertiesMenuItem = new System.Windows.Forms.ToolStripMenuItem("Properties Window");
@@ -454,7 +454,7 @@ namespace com.quavanex.alsavel.codegen.Infra
                 // GetService uses for event binding.
                 if (null == iSelectionProperties)
                 {
-                    this._currectSelectionContainer = null;
+                    this._currentSelectionContainer = null;
                     trackSel.OnSelectChange(null);
                     this._changingSelection = false;
                     return;
@@ -485,7 +485,7 @@ namespace com.quavanex.alsavel.codegen.Infra
                 tySelection.SelectedObjectsChanged += this._selectionEventHandler;
 
                 // Stored so GetService can route IEventBindingService to the selected component.
-                this._currectSelectionContainer = tySelection;
+                this._currentSelectionContainer = tySelection;
                 trackSel.OnSelectChange(tySelection);
                 this._changingSelection = false;
             }
@@ -625,9 +625,9 @@ namespace com.quavanex.alsavel.codegen.Infra
                 // With a selection, event binding is resolved by the first selected object instead
                 // of the shell. That object is expected to be a VSDComponent, because it is used
                 // without a null check after the "as" cast.
-                if (null != this._currectSelectionContainer && null != this._currectSelectionContainer.SelectedObjects && (0 < this._currectSelectionContainer.SelectedObjects.Count))
+                if (null != this._currentSelectionContainer && null != this._currentSelectionContainer.SelectedObjects && (0 < this._currentSelectionContainer.SelectedObjects.Count))
                 {
-                    System.Collections.IEnumerator enumerator = this._currectSelectionContainer.SelectedObjects.GetEnumerator();
+                    System.Collections.IEnumerator enumerator = this._currentSelectionContainer.SelectedObjects.GetEnumerator();
                     enumerator.MoveNext();
 
                     com.quavanex.alsavel.codegen.Infra.Interfaces.ComponentModel.VSDComponent selComponent = enumerator.Current as com.quavanex.alsavel.codegen.Infra.Interfaces.ComponentModel.VSDComponent;

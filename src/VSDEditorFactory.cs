@@ -327,7 +327,7 @@ namespace com.quavanex.alsavel.codegen.Infra
                 // Assign docData IntPtr to either existing docData or the new text buffer
                 ppunkDocData = Marshal.GetIUnknownForObject(vTextLines);
 
-                VSDEditorController vEditortAdapter = null;
+                VSDEditorController vEditorController = null;
 
 
                 // Controllers are keyed by the IUnknown pointer of the text buffer, so a second
@@ -335,20 +335,20 @@ namespace com.quavanex.alsavel.codegen.Infra
                 // creating new ones.
                 if (_editorControllers.ContainsKey(ppunkDocData))
                 {
-                    vEditortAdapter = _editorControllers[ppunkDocData];
+                    vEditorController = _editorControllers[ppunkDocData];
                 }
                 else
                 {
                     // Create the Document (editor)
-                    vEditortAdapter = new VSDEditorController(_serviceProvider,this, vTextLines, pszMkDocument);
+                    vEditorController = new VSDEditorController(_serviceProvider,this, vTextLines, pszMkDocument);
                     // Closed removes this entry and the document cookie again. Without these
                     // handlers the dictionaries would keep closed controllers alive.
-                    vEditortAdapter.Closed += new EventHandler(controller_Closed);
-                    vEditortAdapter.CodeViewClosed += new CodeEditorClosingHandler(controller_CodeViewClosed);
-                    _editorControllers[ppunkDocData] = vEditortAdapter;                    
+                    vEditorController.Closed += new EventHandler(controller_Closed);
+                    vEditorController.CodeViewClosed += new CodeEditorClosingHandler(controller_CodeViewClosed);
+                    _editorControllers[ppunkDocData] = vEditorController;                    
                 }
                 
-                VSDEditorDesignView vDesignEditor = vEditortAdapter.DesignEditor;
+                VSDEditorDesignView vDesignEditor = vEditorController.DesignEditor;
                 ppunkDocView = Marshal.GetIUnknownForObject(vDesignEditor);
                 // The caption is appended to the document name in the window tab.
                 pbstrEditorCaption = " [Design]";
@@ -590,7 +590,7 @@ namespace com.quavanex.alsavel.codegen.Infra
 
         public int OnAfterSave(uint docCookie)
         {
-            VSDEditorController vAdpter = null;
+            VSDEditorController vController = null;
 
             if (_currentWorkspace == null) return VSConstants.S_OK;
 
@@ -599,37 +599,37 @@ namespace com.quavanex.alsavel.codegen.Infra
 
                 // Saving a generated code file also saves its design file. If that code editor is
                 // no longer marked Opened, the save is ignored.
-                if (_codeWndCookies.TryGetValue(docCookie, out vAdpter))
+                if (_codeWndCookies.TryGetValue(docCookie, out vController))
                 {
-                    if (docCookie == vAdpter.CodeImplementEditor.DocCookie && !vAdpter.CodeImplementEditor.Opened)
+                    if (docCookie == vController.CodeImplementEditor.DocCookie && !vController.CodeImplementEditor.Opened)
                     {
                         return VSConstants.S_OK;
                     }
-                    else if (docCookie == vAdpter.CodeHeaderEditor.DocCookie && !vAdpter.CodeHeaderEditor.Opened)
+                    else if (docCookie == vController.CodeHeaderEditor.DocCookie && !vController.CodeHeaderEditor.Opened)
                     {
                         return VSConstants.S_OK;
                     }
 
-                    SaveDocument(vAdpter.DocumentName, false);
+                    SaveDocument(vController.DocumentName, false);
                 }
-                else if (_documentsCookies.TryGetValue(docCookie, out vAdpter))
+                else if (_documentsCookies.TryGetValue(docCookie, out vController))
                 {
                     
                     // Saving the design file marks its generated code files as saved without
                     // writing them. Because those are forced saves, this cannot loop back into
                     // saving the design file.
-                    if (vAdpter.CodeImplementDocumentName != null)
+                    if (vController.CodeImplementDocumentName != null)
                     {
-                        SaveDocument(vAdpter.CodeImplementDocumentName, true);
+                        SaveDocument(vController.CodeImplementDocumentName, true);
                     }
 
-                    if (vAdpter.CodeHeaderDocumentName != null)
+                    if (vController.CodeHeaderDocumentName != null)
                     {
-                        SaveDocument(vAdpter.CodeHeaderDocumentName, true);
+                        SaveDocument(vController.CodeHeaderDocumentName, true);
                     }
 
                     // Called after the code files are marked, so it sees them clean.
-                    vAdpter.OnSaving();
+                    vController.OnSaving();
                 }
 
 
@@ -748,41 +748,41 @@ namespace com.quavanex.alsavel.codegen.Infra
                         bool vIsHeader = vLowerName.EndsWith(".h");
                         bool vIsImplementation = vLowerName.EndsWith(".cpp");
 
-                        VSDEditorController vSelectedControler = null;
-                        foreach (VSDEditorController vControler in _editorControllers.Values)
+                        VSDEditorController vSelectedController = null;
+                        foreach (VSDEditorController vController in _editorControllers.Values)
                         {
                             // A header is matched only against header names, and a source file
                             // only against implementation names. The first match wins.
                             if (vIsHeader)
                             {
-                                if (vControler.CodeHeaderDocumentName != null && (vControler.CodeHeaderDocumentName.ToLower() == vLowerName))
+                                if (vController.CodeHeaderDocumentName != null && (vController.CodeHeaderDocumentName.ToLower() == vLowerName))
                                 {
-                                    vSelectedControler = vControler;
+                                    vSelectedController = vController;
                                     break;
                                 }
                             }
                             else
                             {
-                                if (vControler.CodeImplementDocumentName != null && (vControler.CodeImplementDocumentName.ToLower() == vLowerName))
+                                if (vController.CodeImplementDocumentName != null && (vController.CodeImplementDocumentName.ToLower() == vLowerName))
                                 {
-                                    vSelectedControler = vControler;
+                                    vSelectedController = vController;
                                     break;
                                 }
                             }
                         }
 
-                        if (vSelectedControler != null)
+                        if (vSelectedController != null)
                         {
-                            EnvDTE.Document vDoc = FindDocument(vSelectedControler.DocumentName);
+                            EnvDTE.Document vDoc = FindDocument(vSelectedController.DocumentName);
 
                             if (vIsImplementation)
                             {
                                 // A code window that is already bound to its editor is left alone,
                                 // so the cookie and window are not initialized twice.
-                                if (vSelectedControler.CodeImplementEditor.Opened) 
+                                if (vSelectedController.CodeImplementEditor.Opened) 
                                     return VSConstants.S_OK;
-                                vSelectedControler.CodeImplementEditor.DocCookie = docCookie;
-                                _codeWndCookies[docCookie] = vSelectedControler;
+                                vSelectedController.CodeImplementEditor.DocCookie = docCookie;
+                                _codeWndCookies[docCookie] = vSelectedController;
 
                                 Object vDocTextBuffer;
                                 Object vCodeWindow;
@@ -793,21 +793,21 @@ namespace com.quavanex.alsavel.codegen.Infra
                                 IVsTextLines vTextBuffer = (IVsTextLines)vDocTextBuffer;
                                 IVsCodeWindow vWindow = (IVsCodeWindow)vCodeWindow;
 
-                                vSelectedControler.CodeImplementEditor.Initialize(vTextBuffer, vWindow, pFrame);
+                                vSelectedController.CodeImplementEditor.Initialize(vTextBuffer, vWindow, pFrame);
                                 // When the design file has no unsaved changes, the freshly bound
                                 // code file is marked saved, so it does not show as modified just
                                 // because it was opened.
                                 if (vDoc != null && vDoc.Saved)
                                 {
-                                    SaveDocument(vSelectedControler.CodeImplementDocumentName, true);
+                                    SaveDocument(vSelectedController.CodeImplementDocumentName, true);
                                 }
                             }
                             else
                             {
-                                if (vSelectedControler.CodeHeaderEditor.Opened) 
+                                if (vSelectedController.CodeHeaderEditor.Opened) 
                                     return VSConstants.S_OK;
-                                vSelectedControler.CodeHeaderEditor.DocCookie = docCookie;
-                                _codeWndCookies[docCookie] = vSelectedControler;
+                                vSelectedController.CodeHeaderEditor.DocCookie = docCookie;
+                                _codeWndCookies[docCookie] = vSelectedController;
 
                                 Object vDocTextBuffer;
                                 Object vCodeWindow;
@@ -818,10 +818,10 @@ namespace com.quavanex.alsavel.codegen.Infra
                                 IVsTextLines vTextBuffer = (IVsTextLines)vDocTextBuffer;
                                 IVsCodeWindow vWindow = (IVsCodeWindow)vCodeWindow;
 
-                                vSelectedControler.CodeHeaderEditor.Initialize(vTextBuffer, vWindow, pFrame);
+                                vSelectedController.CodeHeaderEditor.Initialize(vTextBuffer, vWindow, pFrame);
                                 if (vDoc != null && vDoc.Saved)
                                 {
-                                    SaveDocument(vSelectedControler.CodeHeaderDocumentName, true);
+                                    SaveDocument(vSelectedController.CodeHeaderDocumentName, true);
                                 }
                             }
                         }
