@@ -496,14 +496,14 @@ namespace com.quavanex.alsavel.codegen.Infra
         }
         #endregion VSDIEnginePropertiesController implementation
 
-        #region VSDIOleCommandTargetUser implementation
+        #region VSDIEnginePropertiesController context menu
         public void AddPropertiesContextMenu(System.Windows.Forms.ContextMenuStrip iContextMenu)
         {
             // The separator keeps the Properties entry apart from the extension's own menu items.
             iContextMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
             iContextMenu.Items.Add(this._propertiesMenuItem);
         }
-        #endregion VSDIOleCommandTargetUser implementation
+        #endregion VSDIEnginePropertiesController context menu
 
         #region VSDIEngineToolboxChange implementation
         public void ClearToolboxSelection()
@@ -603,7 +603,7 @@ namespace com.quavanex.alsavel.codegen.Infra
         #endregion IVsWindowPane implementation
 
 
-        #region public methods
+        #region VSDIOleCommandTargetUser implementation
         public void SetCommandListener(Microsoft.VisualStudio.OLE.Interop.IOleCommandTarget iListener)
         {
             this._commandListener = iListener;
@@ -615,7 +615,7 @@ namespace com.quavanex.alsavel.codegen.Infra
             if (iListener == this._commandListener)
                 this._commandListener = null;
         }
-        #endregion public methods
+        #endregion VSDIOleCommandTargetUser implementation
 
         #region interface IServiceProvider
         public object GetService(System.Type serviceType)
